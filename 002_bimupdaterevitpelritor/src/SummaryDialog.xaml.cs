@@ -124,6 +124,7 @@ namespace bimupdate_revit_pelritor
                                     MessageBox.Show(ex.Message, "Info", MessageBoxButton.OK, MessageBoxImage.Information);
                                 }
                             }, System.Windows.Threading.DispatcherPriority.Background);
+                            client.Dispose();
 
                             
                         };

@@ -528,6 +528,10 @@ static MHD_Result AnswerRequest(void* aServer, MHD_Connection* aConnection, cons
             std::lock_guard<std::mutex> lock(gLock);
             request->iAnswer = aAnswer;
             request->iAnswered = true;
+            if (aAnswer.iStream)
+            {
+                aAnswer.iStream->iReferences++;
+            }
             gChanged.notify_all();
         });
         callback(request, id);
@@ -549,7 +553,6 @@ static MHD_Result AnswerRequest(void* aServer, MHD_Connection* aConnection, cons
         if (answer.iStream)
         {
             answer.iStream->iServer = server;
-            answer.iStream->iReferences++;
         }
     }
     MHD_Response* response = answer.iStream
