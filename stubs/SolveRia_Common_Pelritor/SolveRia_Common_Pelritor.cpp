@@ -1,5 +1,5 @@
 // Stand-in for SolveRia_Common_Pelritor, the add-on's native core library, which can't be had here.
-// It exports every entry point that 001_MelroBex/src/SolveriaCommon.cs imports, with the types that its
+// It exports every entry point that MelroBex/src/SolveriaCommon.cs imports, with the types that its
 // declarations marshal, and does plain work: it keeps what it is handed and hands it back, calls the C#
 // callbacks where the binding says that the core does, serves HTTP on 127.0.0.1 through libmicrohttpd,
 // keeps user data as TinyXML and reads JSON through cJSON. The core's own knowledge (its web interface,
