@@ -25,8 +25,7 @@ namespace MelroBex
     {
         /// <summary>
         /// Every import in this class resolves against this one native library name, so a rename
-        /// here moves all the bindings at once. The later imports that repeat the literal must be
-        /// kept in step with it by hand.
+        /// here moves all the bindings at once.
         /// </summary>
         internal const string KDLLImportName = "SolveRia_Common_Pelritor";
 
@@ -1638,39 +1637,35 @@ namespace MelroBex
 
         #endregion
 
-        /// <summary>
-        /// This import uses the library name as a literal instead of KDLLImportName, so it must be
-        /// updated by hand if the name changes.
-        /// </summary>
-        [DllImport("SolveRia_Common_Pelritor")]
+        [DllImport(KDLLImportName)]
         [return: MarshalAs(UnmanagedType.BStr)]
         public static extern string AddonBase_ExecutePlugin(IntPtr aAddon, [MarshalAs(UnmanagedType.LPWStr)] String plugin, [MarshalAs(UnmanagedType.LPWStr)] String data);
 
-        [DllImport("SolveRia_Common_Pelritor")]
+        [DllImport(KDLLImportName)]
         [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool AddonBase_PreprocessDirectory(IntPtr aAddon, [MarshalAs(UnmanagedType.LPWStr)] string aPath);
 
         /// <summary>
         /// Use this size as the upper bound for the index passed to StringVector_Get.
         /// </summary>
-        [DllImport("SolveRia_Common_Pelritor")]
+        [DllImport(KDLLImportName)]
         public static extern int StringVector_GetSize(IntPtr intPtr);
 
-        [DllImport("SolveRia_Common_Pelritor")]
+        [DllImport(KDLLImportName)]
         [return: MarshalAs(UnmanagedType.BStr)]
         public static extern string StringVector_Get(IntPtr intPtr, int index);
 
         /// <summary>
         /// The value is appended as a wide string.
         /// </summary>
-        [DllImport("SolveRia_Common_Pelritor")]
+        [DllImport(KDLLImportName)]
         public static extern void StringVector_Append(IntPtr intPtr, [MarshalAs(UnmanagedType.LPWStr)] string aVal);
 
         /// <summary>
         /// This performs the operation and releases it, so the pointer must not be used after the
         /// call.
         /// </summary>
-        [DllImport("SolveRia_Common_Pelritor")]
+        [DllImport(KDLLImportName)]
         public static extern void UndoableOperation_PeformAndDelete(IntPtr intPtr);
 
         [DllImport(KDLLImportName)]
@@ -1680,13 +1675,13 @@ namespace MelroBex
         /// <summary>
         /// The bytes are written starting at offset, up to bytesLength in total.
         /// </summary>
-        [DllImport("SolveRia_Common_Pelritor")]
+        [DllImport(KDLLImportName)]
         public static extern void OutputStream_Write(IntPtr intPtr, byte[] bytes, int offset, int bytesLength);
 
-        [DllImport("SolveRia_Common_Pelritor")]
+        [DllImport(KDLLImportName)]
         public static extern void OutputStream_Flush(IntPtr intPtr);
 
-        [DllImport("SolveRia_Common_Pelritor")]
+        [DllImport(KDLLImportName)]
         public static extern void OutputStream_Close(IntPtr intPtr);
 
         /// <summary>
