@@ -1649,47 +1649,47 @@ namespace MelroBex
         /// Use this size as the upper bound for the index passed to StringVector_Get.
         /// </summary>
         [DllImport(KDLLImportName)]
-        public static extern int StringVector_GetSize(IntPtr intPtr);
+        public static extern int StringVector_GetSize(IntPtr aStringVector);
 
         [DllImport(KDLLImportName)]
         [return: MarshalAs(UnmanagedType.BStr)]
-        public static extern string StringVector_Get(IntPtr intPtr, int index);
+        public static extern string StringVector_Get(IntPtr aStringVector, int index);
 
         /// <summary>
         /// The value is appended as a wide string.
         /// </summary>
         [DllImport(KDLLImportName)]
-        public static extern void StringVector_Append(IntPtr intPtr, [MarshalAs(UnmanagedType.LPWStr)] string aVal);
+        public static extern void StringVector_Append(IntPtr aStringVector, [MarshalAs(UnmanagedType.LPWStr)] string aVal);
 
         /// <summary>
         /// This performs the operation and releases it, so the pointer must not be used after the
         /// call.
         /// </summary>
         [DllImport(KDLLImportName)]
-        public static extern void UndoableOperation_PeformAndDelete(IntPtr intPtr);
+        public static extern void UndoableOperation_PeformAndDelete(IntPtr aOperation);
 
         [DllImport(KDLLImportName)]
         [return: MarshalAs(UnmanagedType.BStr)]
-        public static extern string UndoableOperation_GetName(IntPtr intPtr);
+        public static extern string UndoableOperation_GetName(IntPtr aOperation);
 
         /// <summary>
         /// The bytes are written starting at offset, up to bytesLength in total.
         /// </summary>
         [DllImport(KDLLImportName)]
-        public static extern void OutputStream_Write(IntPtr intPtr, byte[] bytes, int offset, int bytesLength);
+        public static extern void OutputStream_Write(IntPtr aStream, byte[] bytes, int offset, int bytesLength);
 
         [DllImport(KDLLImportName)]
-        public static extern void OutputStream_Flush(IntPtr intPtr);
+        public static extern void OutputStream_Flush(IntPtr aStream);
 
         [DllImport(KDLLImportName)]
-        public static extern void OutputStream_Close(IntPtr intPtr);
+        public static extern void OutputStream_Close(IntPtr aStream);
 
         /// <summary>
         /// Unlike CompleteHTTPRequest, this returns a native pointer.
         /// </summary>
         [DllImport(KDLLImportName)]
         public static extern IntPtr CompleteHTTPRequestDelayed(
-            int iCompletableId,
+            int aCompletableId,
             int aHTTPCode,
             [MarshalAs(UnmanagedType.LPStr)] string aReason
         );
