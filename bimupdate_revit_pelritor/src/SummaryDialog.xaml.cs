@@ -50,9 +50,7 @@ namespace bimupdate_revit_pelritor
             };
             DockPanel.SetDock(familyLabel, Dock.Left);
             dp.Children.Add(familyLabel);
-            Label? stateLabel;
-            
-            stateLabel = new Label();
+            var stateLabel = new Label();
             if (val.upToDate != UpToDate.UpToDate && val.downloadUrl.Length > 0)
             {
                 
@@ -72,7 +70,7 @@ namespace bimupdate_revit_pelritor
                     {
                         Dispatcher.Invoke(delegate
                         {
-                            progressBar.Value = (double)pe.ProgressPercentage;
+                            progressBar.Value = pe.ProgressPercentage;
                         }, System.Windows.Threading.DispatcherPriority.Normal);
                     };
                     System.Action hideProgress = delegate
