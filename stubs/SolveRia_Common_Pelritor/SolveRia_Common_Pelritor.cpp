@@ -557,7 +557,7 @@ static MHD_Result AnswerRequest(void* aServer, MHD_Connection* aConnection, cons
     }
     MHD_Response* response = answer.iStream
         ? MHD_create_response_from_callback(MHD_SIZE_UNKNOWN, 4096, ReadStream, answer.iStream, ReleaseStream)
-        : MHD_create_response_from_buffer(answer.iData.size(), (void*)answer.iData.data(), MHD_RESPMEM_MUST_COPY);
+        : MHD_create_response_from_buffer(answer.iData.size(), answer.iData.data(), MHD_RESPMEM_MUST_COPY);
     if (!answer.iContentType.empty())
     {
         MHD_add_response_header(response, MHD_HTTP_HEADER_CONTENT_TYPE, answer.iContentType.c_str());
